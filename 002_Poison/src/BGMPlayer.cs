@@ -1,0 +1,50 @@
+using sollavex.Millefoglie;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using NAudio.Wave;
+using NAudio.Wave.SampleProviders;
+
+namespace Poison
+{
+    class BGMPlayer
+    {
+        public DirectSoundOut DirectSound { get; private set; }
+        public MultiContentManager ContentManager { get; private set; }
+        public float Volume { get; private set; }
+        public FadeInOutSampleProvider FadeProvider { get; private set; }
+
+        public BGMPlayer(MultiContentManager contentManager, float volume)
+        {
+            ContentManager = contentManager;
+            // This is the output latency in milliseconds.
+            DirectSound = new DirectSoundOut(500);
+            DirectSound.PlaybackStopped += PlaybackStopped;
+            Volume = volume;
+        }
+        /// <summary>
+        /// Each call builds a new provider chain and re-initialises the same output device. The
+        /// stream opened here is never disposed in this class.
+        /// </summary>
+        public void Play(string path)
+        {
+            var vorbisStream = new NAudio.Vorbis.VorbisWaveReader(ContentManager.ContentDirectories.OpenStream(path));
+            var volumeProvider = new VolumeSampleProvider(vorbisStream) { Volume = Volume };
+            FadeProvider = new FadeInOutSampleProvider(volumeProvider);
+            DirectSound.Init(FadeProvider);
+            DirectSound.Play();
+
+        }
+        public void BeginFadeOut()
+        {
+            // The fade-out takes 500 ms. Call this only after Play has run, because FadeProvider
+            // is null before then.
+            FadeProvider.BeginFadeOut(500);
+        }
+        void PlaybackStopped(object sender, StoppedEventArgs e)
+        {
+            // Restarting whenever playback stops makes the track loop. After a fade-out it carries
+            // on, now silent.
+            DirectSound.Play();
+        }
+    }
+}

@@ -1,0 +1,14 @@
+using sollavex.Millefoglie;
+
+namespace Poison
+{
+    /// <summary>
+    /// Enemy that adds nothing to StaticEnemy; all behaviour is inherited.
+    /// </summary>
+    class Gangaze : StaticEnemy
+    {
+        public Gangaze(SideScroller sideScroller, StaticEnemyInfo info, Geometry geometry) : base(sideScroller, info, geometry)
+        {
+        }
+    }
+}
