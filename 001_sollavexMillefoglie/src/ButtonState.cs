@@ -8,6 +8,11 @@ namespace sollavex.Millefoglie
         Free = 0x00,
         Press = 0x01,
         Hold = 0x10 | 0x01,
-        Release = 0x10
+        Release = 0x10,
+        Down = Press,
+        Pressed = Release,
+        Push = Press,
+        Trigger = Press,
+        Released = Release
     }
 }

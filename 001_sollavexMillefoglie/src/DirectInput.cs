@@ -47,7 +47,10 @@ namespace sollavex.Millefoglie
         DpadUp,
         DpadDown,
         DpadLeft,
-        DpadRight
+        DpadRight,
+        Button1 = B,
+        Button2 = X,
+        Button6 = Start
     }
 
     /// <summary>
@@ -60,6 +63,8 @@ namespace sollavex.Millefoglie
         RightX,
         RightY,
         LeftTrigger,
-        RightTrigger
+        RightTrigger,
+        Horizontal = LeftX,
+        PositiveX = LeftX
     }
 }

@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Newtonsoft.Json;
+using SharpDX;
 using SharpDX.DirectInput;
 using System;
 using System.Collections.Generic;

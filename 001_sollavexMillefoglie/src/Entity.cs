@@ -1,7 +1,6 @@
 using Microsoft.Xna.Framework;
-using tainicom.Aether.Physics2D.Collision.Shared;
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Common;
+using nkast.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Common;
 using System;
 
 namespace sollavex.Millefoglie

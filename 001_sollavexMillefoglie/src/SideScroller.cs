@@ -4,8 +4,7 @@ using Microsoft.Xna.Framework.Content;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Collision.Shared;
+using nkast.Aether.Physics2D.Dynamics;
 using Geometry = sollavex.Millefoglie.Geometry;
 
 namespace sollavex.Millefoglie

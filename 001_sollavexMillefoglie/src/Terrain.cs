@@ -1,6 +1,6 @@
 using Microsoft.Xna.Framework;
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Common;
+using nkast.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Common;
 
 namespace sollavex.Millefoglie
 {

@@ -1,12 +1,11 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using tainicom.Aether.Physics2D.Common;
+using nkast.Aether.Physics2D.Common;
 using System.Collections.Generic;
 using System.Linq;
 using Newtonsoft.Json;
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Collision.Shared;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace sollavex.Millefoglie
 {
@@ -214,17 +213,4 @@ namespace sollavex.Millefoglie
 
 
 
-#pragma warning disable CS8618 // null 非許容のフィールドを初期化していない可能性があります。
-    /// <summary>
-    /// One drawing path. Fill and Stroke are null when the path has no fill or no stroke.
-    /// </summary>
-    public class SVGPath
-    {
-        public Vector2[] Fill { get; internal set; }
-        public Vector2[] Stroke { get; internal set; }
-
-        public string FillColor { get; internal set; }
-        public string StrokeColor { get; internal set; }
-    }
-#pragma warning restore CS8618 // null 非許容のフィールドを初期化していない可能性があります。
 }

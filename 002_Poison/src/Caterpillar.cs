@@ -1,6 +1,6 @@
 using sollavex.Millefoglie;
 using sollavex.Millefoglie.Animation;
-using tainicom.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace Poison
 {

@@ -1,7 +1,7 @@
 using sollavex.Millefoglie;
 using Microsoft.Xna.Framework;
 using System;
-using tainicom.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace Poison
 {
@@ -44,7 +44,7 @@ namespace Poison
             Geometry.Rotate = MathF.Atan2(v.Y, v.X) - MathF.PI / 2;
             base.OnDraw(interval);
         }
-        private bool OnCollide(Fixture f1, Fixture f2, tainicom.Aether.Physics2D.Dynamics.Contacts.Contact c)
+        private bool OnCollide(Fixture f1, Fixture f2, nkast.Aether.Physics2D.Dynamics.Contacts.Contact c)
         {
             // This finds the other body in the contact, whichever order the fixtures arrived in.
             var t = (f1.Body.Tag == this ? f2.Body : f1.Body).Tag;

@@ -1,5 +1,5 @@
 using sollavex.Millefoglie;
-using tainicom.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace Poison
 {

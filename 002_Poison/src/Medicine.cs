@@ -2,8 +2,8 @@ using sollavex.Millefoglie;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Dynamics.Contacts;
+using nkast.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics.Contacts;
 
 namespace Poison
 {

@@ -1,8 +1,8 @@
 using sollavex.Millefoglie;
 using Microsoft.Xna.Framework;
 using System;
-using tainicom.Aether.Physics2D.Dynamics;
-using tainicom.Aether.Physics2D.Dynamics.Contacts;
+using nkast.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics.Contacts;
 
 namespace Poison
 {

@@ -1,7 +1,7 @@
 using sollavex.Millefoglie;
 using sollavex.Millefoglie.Animation;
 using System;
-using tainicom.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace Poison
 {

@@ -1,8 +1,9 @@
 using sollavex.Millefoglie;
 using sollavex.Millefoglie.Animation;
+using Sprite = sollavex.Millefoglie.Sprite;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using tainicom.Aether.Physics2D.Dynamics;
+using nkast.Aether.Physics2D.Dynamics;
 
 namespace Poison
 {
