@@ -12,6 +12,7 @@ namespace Poison
         public MultiContentManager ContentManager { get; private set; }
         public float Volume { get; private set; }
         public FadeInOutSampleProvider FadeProvider { get; private set; }
+        public NAudio.Vorbis.VorbisWaveReader Reader { get; private set; }
 
         public BGMPlayer(MultiContentManager contentManager, float volume)
         {
@@ -27,8 +28,8 @@ namespace Poison
         /// </summary>
         public void Play(string path)
         {
-            var vorbisStream = new NAudio.Vorbis.VorbisWaveReader(ContentManager.ContentDirectories.OpenStream(path));
-            var volumeProvider = new VolumeSampleProvider(vorbisStream) { Volume = Volume };
+            Reader = new NAudio.Vorbis.VorbisWaveReader(ContentManager.ContentDirectories.OpenStream(path));
+            var volumeProvider = new VolumeSampleProvider(Reader) { Volume = Volume };
             FadeProvider = new FadeInOutSampleProvider(volumeProvider);
             DirectSound.Init(FadeProvider);
             DirectSound.Play();
@@ -42,8 +43,9 @@ namespace Poison
         }
         void PlaybackStopped(object sender, StoppedEventArgs e)
         {
-            // Restarting whenever playback stops makes the track loop. After a fade-out it carries
-            // on, now silent.
+            // Rewinding and restarting whenever playback stops makes the track loop. After a
+            // fade-out it carries on, now silent.
+            Reader.SamplePosition = 0;
             DirectSound.Play();
         }
     }
