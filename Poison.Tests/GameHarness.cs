@@ -29,9 +29,19 @@ namespace Poison.Tests
             if (config is null) File.Delete("config.json"); else File.WriteAllText("config.json", config);
             // The shader is cached for the whole process; a new game has a new graphics device.
             typeof(AsIsBasicEffect).GetField("_Instance", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, null);
+            // Disposing a game shuts the sound system down; the next game starts it again.
+            typeof(Microsoft.Xna.Framework.Audio.SoundEffect).GetField("_systemState", BindingFlags.NonPublic | BindingFlags.Static).SetValue(null, 0);
             DirectInput.Attach(Pad);
             Pad.Objects.Add(DeviceObjectTypeFlags.AbsoluteAxis);
-            Game = new PoisonGame();
+            try
+            {
+                Game = new PoisonGame();
+            }
+            catch
+            {
+                DirectInput.Detach(Pad);
+                throw;
+            }
             Game.RunOneFrame();
         }
 
