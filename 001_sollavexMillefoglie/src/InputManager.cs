@@ -64,11 +64,11 @@ namespace sollavex.Millefoglie
         {
             KeyboardStateOld = KeyboardState;
             KeyboardState = Microsoft.Xna.Framework.Input.Keyboard.GetState();
-            // With no device the joystick snapshots are left as they are, so they keep their last
-            // values.
+            // A device lost in Update is forgotten there; with no device the joystick snapshots are
+            // left as they are, so they keep their last values.
+            Joystick.Update();
             if (Joystick.Guids.Count() > 0)
             {
-                Joystick.Update();
                 JoystickStateOld = JoystickState;
                 // Only the first device is read. Any others are ignored.
                 JoystickState = Joystick[Joystick.Guids.First()];
