@@ -39,7 +39,9 @@ namespace Poison.Tests
             }
             catch
             {
+                // A start that throws leaves its window open; close it before the next game.
                 DirectInput.Detach(Pad);
+                ((Game)typeof(Game).GetProperty("Instance", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null))?.Dispose();
                 throw;
             }
             Game.RunOneFrame();

@@ -12,7 +12,7 @@ import json, math, os, sys
 sys.path.insert(0, os.path.dirname(os.path.abspath(__file__)))
 import placeholder
 
-# name: (cell width, cell height, {clip: frames})
+# name: (cell width, cell height, {clip: frames}); the cell pivot is its bottom centre, at the feet
 PACKS = {
     "Tuna": (96, 128, {"Idle": 20, "Run": 12, "Attack_A": 16, "Attack_B": 16, "Wasted": 20}),
     "Tako": (128, 128, {"Idle": 20, "Attack_1": 20, "Wasted": 20}),
@@ -65,7 +65,7 @@ def pack(name, w, h, clips):
         "version": 1, "flags": 0, "numAnimePacks": 1, "numCells": 1,
         "Cell": [{"CellMap": {"imagePath": name + "Parts.png", "index": 0, "name": name + "Parts"},
                   "name": name, "indexInCellMap": 0, "x": 0, "y": 0, "width": w, "height": h,
-                  "pivot_x": 0, "pivot_y": 0, "u1": 0, "v1": 0, "u2": 1, "v2": 1}],
+                  "pivot_x": 0, "pivot_y": -0.5, "u1": 0, "v1": 0, "u2": 1, "v2": 1}],
         "AnimePackData": [{
             "name": name, "numParts": 2, "numAnimations": len(animations),
             "PartData": [{"index": 0, "name": "root", "parentIndex": -1, "type": 0},

@@ -13,6 +13,9 @@ namespace Poison
             : base(sideScroller, info)
         {
             Geometry = geometry;
+            // As in StaticEnemy, the info offset is the sprite's centre and replaces the entity offset.
+            Geometry.Center = info.Offset;
+            Offset = Vector2.Zero;
         }
 
         public override void OnAdded()

@@ -158,6 +158,8 @@ namespace Poison
             var a = (SideScroller as PoisonSideScroller).Abnormality;
             // Frozen players ignore all input, including jumps and attacks.
             if (a.FreezeRestTime > 0) return;
+            // Input is not polled during a fade, so its last state would act again on every frame.
+            if ((SideScroller.Game as PoisonGame).Transition.IsTransiting) return;
 
             var runForce = Info.RunForce;
             var jumpPulse = Info.JumpPulse;

@@ -279,6 +279,15 @@ namespace Poison
         {
             Overlay?.OnUpdate();
 
+            PoisonGame game = Game as PoisonGame;
+            var im = game.InputManager;
+            // Input is not polled during a fade, so the state from before the fade stays in place
+            // and cannot start a second scene change. It is polled before the entities update, so
+            // after a fade the player acts on the new state, not on the one left from before it.
+            if (!game.Transition.IsTransiting) {
+              im.OnUpdate();
+            }
+
             if(!IsPaused)
             {
                 base.OnUpdate(interval);
@@ -296,14 +305,6 @@ namespace Poison
                 }
 
                 Abnormality.OnUpdate(interval);
-            }
-
-            PoisonGame game = Game as PoisonGame;
-            var im = game.InputManager;
-            // Input is not polled during a fade, so the state from before the fade stays in place
-            // and cannot start a second scene change.
-            if (!game.Transition.IsTransiting) {
-              im.OnUpdate();
             }
 
             //Escapeから一時停止

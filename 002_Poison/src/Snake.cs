@@ -27,6 +27,11 @@ namespace Poison
         public override void Update(float interval)
         {
             base.Update(interval);
+            //Wastedの敵は攻撃を行わないで終了
+            if (State == "Wasted")
+            {
+                return;
+            }
             Elapsed += interval;
             if (LastShoot < Elapsed)
             {
