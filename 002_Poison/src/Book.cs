@@ -125,7 +125,7 @@ namespace Poison
                 inputManager.OnUpdate();
             }
 
-            if (inputManager.GetState(Keys.Space, JoystickButton.B) == ButtonState.Trigger)
+            if (!game.Transition.IsTransiting && inputManager.GetState(Keys.Space, JoystickButton.B) == ButtonState.Trigger)
             {
                 game.ChangeScene(new Title(this.Game, game.ContentManager, true));
             }

@@ -164,8 +164,9 @@ namespace Poison
         im.OnUpdate();
       }
 
-      // Input is ignored until the intro has finished, so an early key press does not skip it.
-      if(Elapsed > 2) {
+      // Input is ignored until the intro has finished, so an early key press does not skip it,
+      // and during a fade, when the state from before it is still in place.
+      if(Elapsed > 2 && !game.Transition.IsTransiting) {
         //タイトル→ステージ1(ステージ0)
         if (im.GetState(Keys.Space, JoystickButton.Button1) == ButtonState.Released)
         {
