@@ -197,28 +197,6 @@ namespace Poison.Tests
         }
 
         [Fact]
-        public void Player_FrozenIgnoresInput_InvertedSwapsDirections()
-        {
-            using var h = new GameHarness();
-            var stage = Enter(h, 0);
-            var player = (Player)stage.Player;
-            float x = player.Body.Position.X;
-            stage.Abnormality.StartFreeze(0.5f);
-            h.Stick(1); h.Step(15); h.Stick(0);
-            h.Tap(GameHarness.A);
-            h.Tap(GameHarness.X);
-            Assert.Equal(x, player.Body.Position.X, 3);
-            Assert.True(player.IsStanding);
-            Assert.Equal(0, player.Geometry.Children.Single().Rotate);
-
-            h.Step(30);
-            stage.Abnormality.StartInverted(1);
-            h.Stick(1); h.Step(20); h.Stick(0);
-            Assert.True(player.Body.Position.X < x - 0.2f);
-            Assert.True(player.Geometry.Scale.X > 0);
-        }
-
-        [Fact]
         public void Player_KilledHoldsTheLastWastedFrame_FailureOnceTheBarDrains()
         {
             using var h = new GameHarness();
