@@ -2,14 +2,13 @@
 // It hands the decoding to NVorbis and gives NAudio a float sample provider. The stream it is given
 // may not seek (an entry of a zip archive), so it is read into memory first. SamplePosition can be
 // set so a track can start again.
-using System;
 using System.IO;
 using NAudio.Wave;
 using NVorbis;
 
 namespace NAudio.Vorbis
 {
-    public class VorbisWaveReader : ISampleProvider, IDisposable
+    public class VorbisWaveReader : ISampleProvider
     {
         private readonly VorbisReader Reader;
 
@@ -34,11 +33,6 @@ namespace NAudio.Vorbis
         public int Read(float[] buffer, int offset, int count)
         {
             return Reader.ReadSamples(buffer, offset, count);
-        }
-
-        public void Dispose()
-        {
-            Reader.Dispose();
         }
     }
 }

@@ -16,21 +16,16 @@ namespace SharpDX
 
 namespace SharpDX.DirectInput
 {
-    public enum DeviceClass { All = 0, GameControl = 4 }
+    public enum DeviceClass { GameControl = 4 }
 
-    public enum DeviceEnumerationFlags { AllDevices = 0, AttachedOnly = 1 }
+    public enum DeviceEnumerationFlags { AllDevices = 0 }
 
     [Flags]
     public enum DeviceObjectTypeFlags
     {
-        All = 0,
         RelativeAxis = 1,
         AbsoluteAxis = 2,
         Axis = 3,
-        PushButton = 4,
-        ToggleButton = 8,
-        Button = 12,
-        PointOfViewController = 16,
     }
 
     /// <summary>A game controller a test attaches; its state is what Poll and GetCurrentState hand over.</summary>
@@ -50,14 +45,7 @@ namespace SharpDX.DirectInput
 
     public class InputRange
     {
-        public int Minimum { get; }
-        public int Maximum { get; }
-
-        public InputRange(int minimum, int maximum)
-        {
-            Minimum = minimum;
-            Maximum = maximum;
-        }
+        public InputRange(int minimum, int maximum) { }
     }
 
     public class ObjectProperties
