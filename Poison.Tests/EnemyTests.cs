@@ -315,5 +315,26 @@ namespace Poison.Tests
             Assert.Equal(player.Info.MaxHP, player.HP);
             Assert.Equal(0, ss.IconFreeze.Color.A + ss.IconPoison.Color.A + ss.IconInverted.Color.A);
         }
+
+        [Fact]
+        public void Medicine_TouchedByThePlayersBodyAndFootInOneStep_IsRemovedOnce()
+        {
+            using var h = new GameHarness();
+            var ss = Open(h);
+            var player = (Player)ss.Player;
+            var a = ss.Abnormality;
+            player.HP = 3;
+            a.StartPoison(3); a.StartInverted(3);
+            var medicine = Spawn<Medicine>(ss, "Medicine", PlayerX + 300);
+            h.Step(5);
+            // Set down on the medicine (top y 572): the foot (y + 60) and the ellipse's bottom both
+            // overlap it at once.
+            player.Body.Position = new Vector2(PlayerX + 300, 572 - 50) / ss.Scale;
+            player.Body.LinearVelocity = Vector2.Zero;
+            h.Step(3);
+            Assert.DoesNotContain(medicine, ss.Entities);
+            Assert.Equal(player.Info.MaxHP, player.HP);
+            Assert.All(new[] { a.PoisonRestTime, a.InvertedRestTime }, t => Assert.True(t <= 0));
+        }
     }
 }

@@ -17,6 +17,8 @@ namespace Poison.Tests
         {
             File.WriteAllText(Path.Combine(Dir, "a.txt"), "folder\nF");
             File.WriteAllText(Path.Combine(Dir, "f.txt"), "only folder");
+            Directory.CreateDirectory(Path.Combine(Dir, "sub"));
+            File.WriteAllText(Path.Combine(Dir, "sub", "c.txt"), "folder sub\nC");
             var zipPath = Path.Combine(Dir, "res.dat");
             using (var zos = new ZipOutputStream(File.Create(zipPath)) { Password = "pw" })
             {
@@ -51,6 +53,10 @@ namespace Poison.Tests
             var folderLast = new ContentDirectories(Zip, Folder);
             Assert.Equal("folder\nF", ReadStream(folderLast.OpenStream("a.txt")));
             Assert.Equal(new[] { "folder", "F" }, folderLast.ReadLines("a.txt").ToArray());
+            // A folder source takes asset names with '\' as well.
+            Assert.Equal("folder sub\nC", folderLast.ReadAllText("sub\\c.txt"));
+            Assert.Equal(new[] { "folder sub", "C" }, folderLast.ReadLines("sub\\c.txt").ToArray());
+            Assert.Equal("folder sub\nC", ReadStream(folderLast.OpenStream("sub\\c.txt")));
         }
 
         [Fact]

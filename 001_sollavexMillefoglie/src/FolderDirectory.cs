@@ -19,24 +19,30 @@ namespace sollavex.Millefoglie
 
         public bool Exists(string fileName)
         {
+            // Asset names use Windows-style separators; '/' is a separator on every platform, so
+            // they are converted first.
+            var localPath = fileName.Replace('\\', '/');
             // Path.Combine keeps a rooted fileName as it is, so an absolute path ignores
             // Directory.
-            return File.Exists(Path.Combine(Directory, fileName));
+            return File.Exists(Path.Combine(Directory, localPath));
         }
 
         public Stream OpenRead(string fileName)
         {
-            return File.OpenRead(Path.Combine(Directory, fileName));
+            var localPath = fileName.Replace('\\', '/');
+            return File.OpenRead(Path.Combine(Directory, localPath));
         }
 
         public string ReadAllText(string fileName)
         {
-            return File.ReadAllText(Path.Combine(Directory, fileName));
+            var localPath = fileName.Replace('\\', '/');
+            return File.ReadAllText(Path.Combine(Directory, localPath));
         }
 
         public IEnumerable<string> ReadLines(string fileName)
         {
-            return File.ReadLines(Path.Combine(Directory, fileName));
+            var localPath = fileName.Replace('\\', '/');
+            return File.ReadLines(Path.Combine(Directory, localPath));
         }
 
     }

@@ -33,10 +33,12 @@ namespace Poison
             var go = target.Tag;
 
             // Only the player consumes medicine: it is removed, health returns to the configured
-            // maximum and every abnormal status is cleared.
+            // maximum and every abnormal status is cleared. The handler is then detached so that a
+            // second fixture pair in the same step cannot remove it again.
             if (go is Player player)
             {
                 SideScroller.RemoveEntity(this);
+                Body.OnCollision -= OnCollide;
                 player.HP = player.Info.MaxHP;
                 (SideScroller as PoisonSideScroller).Abnormality.Reset();
             }
