@@ -149,11 +149,11 @@ namespace Poison.Tests
         [Fact]
         public void SS6Animation_WrapsInRange_FlipUsesLeftZOrder_CellMinusOneKeeps_BadRecordThrows()
         {
-            const uint cell = 8, x = 16, y = 32, rotZ = 2048, scaleX = 4096; // scaleX is set but not read
+            const uint flipH = 2, cell = 8, x = 16, y = 32, posZ = 64, rotZ = 2048, scaleX = 4096; // flipH, posZ and scaleX are set but not read
             var walk = new[]
             {
                 new float[] { 0, cell, 0, 1, 1, 0, 0 },                                      // outside the range
-                new float[] { 1, 0, 0, 0, cell | x | y | rotZ | scaleX, 0, 1, 11, 13, 45, 2 },  // parts in any order
+                new float[] { 1, 0, 0, 0, flipH | cell | x | y | posZ | rotZ | scaleX, 0, 7, 1, 11, 13, 99, 45, 2 },  // parts in any order; unread values in bit order
                 new float[] { 0, 1, 0, 1, 0, 0 },                                            // invisible, initial data
             };
             WriteSS6("Good", walk);
@@ -197,7 +197,7 @@ namespace Poison.Tests
                     ssa = new[,]
                     {
                         { new float[] { 0, 0, 0, 0, 1, 1, 1, 2, 0.5f, 1, 1, 3, 4 }, new float[] { 1, 0, 0, 0, 1, 1, 5, 6, 0, 1, 1, 7 } },
-                        { new float[] { 1, 0, 0, 0, 2, 2, 50, 60, 0, 1, 1, 8 }, new float[] { 0, 0, 0, 0, 1, 2, 10, 20, 1.5f, 1, 1, 3, 4 } },
+                        { new float[] { 1, 0, 0, 0, 2, 2, 50, 60, 0, 1, 1, 8 }, new float[] { 0, 0, 0, 0, 1, 2, 10, 20, 1.5f, 2, 3, 3, 4 } },
                     },
                 },
             } });
@@ -209,11 +209,31 @@ namespace Poison.Tests
             Assert.True(a.Parent == root && b.Parent == root);
 
             anim.Update(3); // frame 1
-            Assert.Equal((new Vector2(10, 20), 1.5f, new Vector2(3, 4), new Rectangle(0, 0, 1, 2)), (a.Position, a.Rotate, a.Center, a.Source));
+            Assert.Equal((new Vector2(10, 20), 1.5f, new Vector2(3, 4), new Rectangle(0, 0, 1, 2), new Vector2(2, 3)), (a.Position, a.Rotate, a.Center, a.Source, a.Scale));
             Assert.Equal((new Vector2(50, 60), new Vector2(8, 0)), (b.Position, b.Center));
             Assert.Same(content.Load<Texture2D>("Texture\\_NullTexture"), a.Texture);
             anim.Update(4); // frame 0
-            Assert.Equal((new Vector2(1, 2), 0.5f, new Vector2(7, 0)), (a.Position, a.Rotate, b.Center));
+            Assert.Equal((new Vector2(1, 2), 0.5f, new Vector2(7, 0), Vector2.One), (a.Position, a.Rotate, b.Center, a.Scale));
+        }
+
+        [Fact]
+        public void SVGParser_FillAndStroke_ExponentsAndACommaDecimalLocale()
+        {
+            Write("Data/Shape.svg", "<svg><g><path fill=\"#fff\" d=\"M1.5 2 l25e-1 0 h1e1 V-3.25e-1 z\"/><path stroke=\"#000\" d=\"M0 0 L2 2\"/></g></svg>");
+            var content = InstallOwnZip();
+            var culture = System.Globalization.CultureInfo.CurrentCulture;
+            System.Globalization.CultureInfo.CurrentCulture = new System.Globalization.CultureInfo("de-DE");
+            try
+            {
+                var path = SVGParser.Load(content, "Shape").Distinct().Single();
+                Assert.Equal(new[] { new Vector2(1.5f, 2), new Vector2(4, 2), new Vector2(14, 2), new Vector2(14, -0.325f) }, path.Fill);
+                Assert.Equal(new[] { Vector2.Zero, new Vector2(2, 2) }, path.Stroke);
+                Assert.Equal(("#fff", "#000"), (path.FillColor, path.StrokeColor));
+            }
+            finally
+            {
+                System.Globalization.CultureInfo.CurrentCulture = culture;
+            }
         }
 
         sealed class Thing : Entity { public Thing(SideScroller s) : base(s) { } }
@@ -273,7 +293,11 @@ namespace Poison.Tests
         public void InputManager_PadButtonsStickTriggers_DetachedPadDroppedLastStateKept()
         {
             var pad = H.Pad.State;
+            H.Pad.Objects.Add(DeviceObjectTypeFlags.AbsoluteAxis | DeviceObjectTypeFlags.ForceFeedbackActuator);
             var devices = new DirectInputManager(H.Game.ContentManager);
+            // Every axis gets its range, a force-feedback one too.
+            var joystick = ((System.Collections.Generic.Dictionary<Guid, JoystickInfo>)typeof(DirectInputManager).GetField("Joysticks", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance).GetValue(devices)).Values.Single().Joystick;
+            Assert.All(joystick.GetObjects(), o => Assert.NotNull(joystick.GetObjectPropertiesById(o.ObjectId).Range));
             var input = new InputManager(devices);
             BS Step(Func<BS> query) { input.OnUpdate(); return query(); }
             Func<BS> a = () => input.GetState(Keys.F24, JoystickButton.A);

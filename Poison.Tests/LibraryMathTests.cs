@@ -56,9 +56,27 @@ namespace Poison.Tests
         }
 
         [Fact]
-        public void Vector2Converter_ReadsCommaString()
+        public void Vector2Converter_ReadsCommaString_ReadsWhatItWrites()
         {
-            Assert.Equal(new Vector2(1.5f, -2f), JsonConvert.DeserializeObject<Vector2>("\"1.5,-2\"", new Vector2Converter()));
+            var converter = new Vector2Converter();
+            Assert.Equal(new Vector2(1.5f, -2f), JsonConvert.DeserializeObject<Vector2>("\"1.5,-2\"", converter));
+            Assert.Equal(new Vector2(0.25f, 3f), JsonConvert.DeserializeObject<Vector2>(JsonConvert.SerializeObject(new Vector2(0.25f, 3f), converter), converter));
+        }
+
+        [Fact]
+        public void Geometry_ChildReadBeforeItsParent_FollowsTheParentsMoves()
+        {
+            Primitives parent = new Primitives(), child = new Primitives();
+            parent.AddChild(child);
+            Vector2 ChildOrigin() => Vector2.Transform(Vector2.Zero, child.SelfTransform * child.InheritedTransform);
+            // The child is read first, as the renderer does for a lower ZOrder.
+            parent.Position = new Vector2(10, 0);
+            Assert.Equal(new Vector2(10, 0), ChildOrigin());
+            parent.Position = new Vector2(30, 5);
+            Assert.Equal(new Vector2(30, 5), ChildOrigin());
+            Assert.Equal(new Vector2(30, 5), Vector2.Transform(Vector2.Zero, parent.SelfTransform));
+            parent.Position = new Vector2(40, 5);
+            Assert.Equal(new Vector2(40, 5), ChildOrigin());
         }
 
         [Fact]

@@ -67,42 +67,55 @@ namespace sollavex.Millefoglie
             try
             {
                 // Devices that are already known are skipped, so this method can be called again
-                // to pick up newly connected controllers.
-                foreach (var deviceInstance in DirectInput.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AllDevices))
+                // to pick up newly connected controllers. Installed but unplugged ones are not
+                // listed.
+                foreach (var deviceInstance in DirectInput.GetDevices(DeviceClass.GameControl, DeviceEnumerationFlags.AttachedOnly))
                 {
                     if (!Joysticks.ContainsKey(deviceInstance.InstanceGuid))
                     {
-                        // A BufferSize of 128 sets the DirectInput event buffer for this device.
-                        var joystick = new Joystick(DirectInput, deviceInstance.InstanceGuid)
+                        Joystick joystick = null;
+                        try
                         {
-                            Properties = { BufferSize = 128 }
-                        };
-                        foreach (var deviceObject in joystick.GetObjects())
-                        {
-                            var flags = deviceObject.ObjectId.Flags;
-                            switch (flags)
+                            // A BufferSize of 128 sets the DirectInput event buffer for this device.
+                            joystick = new Joystick(DirectInput, deviceInstance.InstanceGuid)
                             {
-                                case DeviceObjectTypeFlags.RelativeAxis:
-                                case DeviceObjectTypeFlags.AbsoluteAxis:
-                                case DeviceObjectTypeFlags.Axis:
-                                    var properties = joystick.GetObjectPropertiesById(deviceObject.ObjectId);
-                                    try
-                                    {
-                                        // Axes are rescaled to start at -1024. Devices that reject
-                                        // the range change keep their default range.
-                                        properties.Range = new InputRange(-1024, AxisRange);
-                                    }
-                                    catch { }
-                                    break;
+                                Properties = { BufferSize = 128 }
+                            };
+                            foreach (var deviceObject in joystick.GetObjects())
+                            {
+                                // Other type bits, such as force feedback, may stand beside the axis bits.
+                                var flags = deviceObject.ObjectId.Flags & DeviceObjectTypeFlags.Axis;
+                                switch (flags)
+                                {
+                                    case DeviceObjectTypeFlags.RelativeAxis:
+                                    case DeviceObjectTypeFlags.AbsoluteAxis:
+                                    case DeviceObjectTypeFlags.Axis:
+                                        var properties = joystick.GetObjectPropertiesById(deviceObject.ObjectId);
+                                        try
+                                        {
+                                            // Axes are rescaled to start at -1024. Devices that reject
+                                            // the range change keep their default range.
+                                            properties.Range = new InputRange(-1024, AxisRange);
+                                        }
+                                        catch { }
+                                        break;
+                                }
                             }
+                            joystick.Acquire();
+                            Joysticks[deviceInstance.InstanceGuid] = new JoystickInfo
+                            {
+                                Joystick = joystick,
+                                Reader = new DirectInputReader(GetMapping(joystick)),
+                                State = new JoystickState()
+                            };
                         }
-                        joystick.Acquire();
-                        Joysticks[deviceInstance.InstanceGuid] = new JoystickInfo
+                        catch (Exception e)
                         {
-                            Joystick = joystick,
-                            Reader = new DirectInputReader(GetMapping(joystick)),
-                            State = new JoystickState()
-                        };
+                            // A device that fails to open is released and skipped, so the others
+                            // are still registered; other faults still reach the caller.
+                            joystick?.Dispose();
+                            if (!(e is SharpDXException)) throw;
+                        }
                     }
                 }
             }

@@ -173,7 +173,9 @@ namespace sollavex.Millefoglie
                 if (Parent != null && InheritedDirty)
                 {
                     // Built lazily from the parent chain, and recomputed only after PropagateDirty
-                    // marks this shape.
+                    // marks this shape. A parent that has moved since it last computed its own
+                    // transform computes it first, so its children transform is current.
+                    if (Parent.TransformDirty) Parent.CalcSelfTransform();
                     _InheritedTransform = Parent.ChildrenTransform * Parent.InheritedTransform;
                     InheritedDirty = false;
                 }

@@ -1,6 +1,7 @@
 using Microsoft.Xna.Framework;
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Text.RegularExpressions;
@@ -19,7 +20,7 @@ namespace sollavex.Millefoglie
     private static readonly Regex DSeparator = new Regex(@"(?=[MmLlHhVvCcSsQqTtAaZz])", RegexOptions.Compiled);
 
     /// <summary>Separator regex.</summary>
-    private static readonly Regex CmdSeparator = new Regex(@"([\t\r\n ,])|(?=[-])", RegexOptions.Compiled);
+    private static readonly Regex CmdSeparator = new Regex(@"([\t\r\n ,])|(?<![eE])(?=[-])", RegexOptions.Compiled);
 
     /// <summary>
     /// Returns one entry per path that has a fill or stroke; paths in the same group share one
@@ -27,7 +28,7 @@ namespace sollavex.Millefoglie
     /// </summary>
     public static IEnumerable<SVGPath> Load(MultiContentManager contentManager, string assetName)
     {
-      Stream stream = contentManager.ContentDirectories.OpenStream("Data\\" + assetName + ".svg");
+      using Stream stream = contentManager.ContentDirectories.OpenStream("Data\\" + assetName + ".svg");
       XmlDocument svgDoc = new XmlDocument();
       svgDoc.Load(stream);
 
@@ -84,8 +85,8 @@ namespace sollavex.Millefoglie
         if (cmd == 'Z') break;
         if (cmd == 'z') break;
 
-        // The lookahead on '-' splits "1-2" into "1" and "-2"; separator captures are filtered out
-        // here.
+        // The lookahead on '-' splits "1-2" into "1" and "-2", but not "1e-2"; separator captures
+        // are filtered out here.
         var vectors = CmdSeparator.Split(t.Substring(1, t.Length - 1)).Where(s => s != "\t" && s != "\r" && s != "\n" && s != " " && s != "," && s != "");
         // For C the endpoint is the third pair of each triple (offset 2, step 3); for S and Q it
         // is the second pair of each couple.
@@ -165,12 +166,12 @@ namespace sollavex.Millefoglie
     }
 
     /// <summary>
-    /// float.Parse uses the current culture, so a comma-decimal culture misreads "1.5".
+    /// Invariant culture keeps "." as the decimal mark on every locale.
     /// </summary>
-    private static IEnumerable<float> ExtractFloats(IEnumerable<string> raw) => raw.Select(t => float.Parse(t));
+    private static IEnumerable<float> ExtractFloats(IEnumerable<string> raw) => raw.Select(t => float.Parse(t, CultureInfo.InvariantCulture));
     private static IEnumerable<Vector2> ExtractEndPoints(IEnumerable<string> raw)
     {
-      var floats = raw.Select(t => float.Parse(t)).ToArray();
+      var floats = raw.Select(t => float.Parse(t, CultureInfo.InvariantCulture)).ToArray();
       // An odd trailing number is dropped by the integer division.
       for (int i = 0; i < floats.Length / 2; i++) yield return new Vector2(floats[i * 2], floats[i * 2 + 1]);
     }

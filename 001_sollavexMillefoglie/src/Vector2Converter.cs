@@ -9,7 +9,7 @@ namespace sollavex.Millefoglie
 {
 
     /// <summary>
-    /// Reads a Vector2 from a single string such as "1.5,-2", so the result is (1.5, -2).
+    /// Reads and writes a Vector2 as a single string such as "1.5,-2", so the result is (1.5, -2).
     /// </summary>
     public class Vector2Converter : JsonConverter
     {
@@ -29,8 +29,8 @@ namespace sollavex.Millefoglie
 
         public override void WriteJson(JsonWriter writer, object value, JsonSerializer serializer)
         {
-            var jObj = JObject.FromObject(value);
-            jObj.WriteTo(writer);
+            var vector = (Vector2)value;
+            writer.WriteValue(string.Format(CultureInfo.InvariantCulture, "{0},{1}", vector.X, vector.Y));
         }
     }
 

@@ -15,7 +15,8 @@ namespace sollavex.Millefoglie
         public ZipDirectory(string directory, string password=null)
         {
             var fs = new FileStream(directory, FileMode.Open, FileAccess.Read);
-            Archive = new ZipFile(fs, true);
+            // Not left open: the archive closes the stream when it is closed or fails to open.
+            Archive = new ZipFile(fs, false);
             Archive.Password = password;
         }
 

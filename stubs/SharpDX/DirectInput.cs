@@ -18,7 +18,7 @@ namespace SharpDX.DirectInput
 {
     public enum DeviceClass { GameControl = 4 }
 
-    public enum DeviceEnumerationFlags { AllDevices = 0 }
+    public enum DeviceEnumerationFlags { AttachedOnly = 1 }
 
     [Flags]
     public enum DeviceObjectTypeFlags
@@ -26,6 +26,7 @@ namespace SharpDX.DirectInput
         RelativeAxis = 1,
         AbsoluteAxis = 2,
         Axis = 3,
+        ForceFeedbackActuator = 0x1000000,
     }
 
     /// <summary>A game controller a test attaches; its state is what Poll and GetCurrentState hand over.</summary>

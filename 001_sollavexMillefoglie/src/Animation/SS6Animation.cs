@@ -162,15 +162,21 @@ namespace sollavex.Millefoglie.Animation
                 offset += 1;
 
                 bool valueInvisible = flags.HasFlag(PartFlags.Invisible);
+                // Values of unread flags stand in bit order among the read ones, so each is
+                // stepped over where it stands: bits 1-2 before the cell index, bits 6-10 before
+                // the rotation, the rest after it.
+                uint unread = (uint)(flags & UnreadPartFlags);
+                offset += System.Numerics.BitOperations.PopCount(unread & 0x6u);
                 int valueCellIndex = flags.HasFlag(PartFlags.CellIndex) ? (int)frameData[offset++] : initialData[ref_num].CellIndex;
                 float valuePositionX = flags.HasFlag(PartFlags.PositionX) ? frameData[offset++] : initialData[ref_num].PositionX;
                 // Y is negated so upward values in the data become downward screen coordinates.
                 float valuePositionY = flags.HasFlag(PartFlags.PositionY) ? -frameData[offset++] : -initialData[ref_num].PositionY;
+                offset += System.Numerics.BitOperations.PopCount(unread & 0x7C0u);
                 // Angles are stored in degrees and are negated to match the flipped Y axis.
                 float valueRotation = -MathHelper.ToRadians(flags.HasFlag(PartFlags.RotationZ) ? frameData[offset++] : initialData[ref_num].RotationZ);
-                // Step over values for flags that are set but not read here, so the next part's
-                // record stays aligned.
-                offset += System.Numerics.BitOperations.PopCount((uint)(flags & UnreadPartFlags));
+                // Step over the values of the unread flags above the rotation, so the next
+                // part's record stays aligned.
+                offset += System.Numerics.BitOperations.PopCount(unread & ~0xFFFu);
 
                 Attribute6 attribute = new Attribute6
                 {

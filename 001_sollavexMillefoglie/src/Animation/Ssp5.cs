@@ -102,6 +102,7 @@ namespace sollavex.Millefoglie.Animation
         sprt.Source = attr.Source;
         sprt.Position = attr.Position;
         sprt.Rotate = attr.Rotate;
+        sprt.Scale = attr.Scale;
         sprt.Center = attr.Center;
       }
     }
