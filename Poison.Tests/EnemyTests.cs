@@ -230,6 +230,10 @@ namespace Poison.Tests
             h.Step(35);
             Assert.Equal(0, ss.IconInverted.Color.A);
             Assert.True(Push(30) < -1);
+            // A rest time of zero, as the medicine leaves it, is no inversion.
+            v.LinearVelocity = Vector2.Zero;
+            a.Reset();
+            Assert.True(Push(1) < 0);
             h.Stick(0);
         }
 
@@ -280,6 +284,9 @@ namespace Poison.Tests
             // Each hit scores the damage score, the last one the killed score as well.
             Assert.Equal(new[] { 10, 2 * 10 + 50 }, scores);
             Assert.Equal("Wasted", fugu.State);
+            // A drop that hits it while it fades scores the damage score alone.
+            fugu.AddDamage(1, ss.Player.Body);
+            Assert.Equal(3 * 10 + 50, ss.Score);
             // The Wasted clip plays (40 draws), then the sprite fades by 5 a draw and goes.
             h.Step(35);
             Assert.Equal(255, fugu.Fade);

@@ -212,6 +212,10 @@ namespace Poison.Tests
             Assert.Null(stage.Overlay);
             h.Step(4);
             Assert.Equal(-MathF.PI / 2, body.Rotate, 3);
+            // A later hit does not start the clip again.
+            player.AddDamage(1, null);
+            h.Step();
+            Assert.Equal(-MathF.PI / 2, body.Rotate, 3);
             StepUntil(h, () => stage.Overlay != null, 10);
             Assert.Equal("Failure", stage.Overlay.Key);
         }

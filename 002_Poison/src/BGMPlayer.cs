@@ -24,14 +24,17 @@ namespace Poison
         }
         /// <summary>
         /// Each call builds a new provider chain and re-initialises the same output device. The
-        /// stream opened here is never disposed in this class.
+        /// previous track's reader, and the stream it reads, are disposed once the device has
+        /// switched to the new one.
         /// </summary>
         public void Play(string path)
         {
-            Reader = new NAudio.Vorbis.VorbisWaveReader(ContentManager.ContentDirectories.OpenStream(path));
+            var previous = Reader;
+            Reader = new NAudio.Vorbis.VorbisWaveReader(ContentManager.ContentDirectories.OpenStream(path), true);
             var volumeProvider = new VolumeSampleProvider(Reader) { Volume = Volume };
             FadeProvider = new FadeInOutSampleProvider(volumeProvider);
             DirectSound.Init(FadeProvider);
+            previous?.Dispose();
             DirectSound.Play();
 
         }

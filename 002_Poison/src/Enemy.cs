@@ -42,9 +42,9 @@ namespace Poison
             base.AddDamage(value, source);
             HP -= value;
             (SideScroller as PoisonSideScroller).Score += Info.DamageScore;
-            // OnKilled runs on every hit while HP is zero or below. Subclasses guard with Dead,
-            // but KilledScore is added again on each such hit.
-            if (HP <= 0)
+            // OnKilled runs once, on the hit that takes HP to zero or below; later hits on the
+            // dead enemy score no KilledScore.
+            if (HP <= 0 && !Dead)
             {
                 OnKilled();
             }

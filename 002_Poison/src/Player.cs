@@ -171,9 +171,9 @@ namespace Poison
             // 左を押したとき
             if (game.InputManager.GetState(Keys.A, JoystickAxis.Horizontal, -1) == ButtonState.Hold)
             {
-                // Inversion counts as active while its rest time is zero or more; only a negative
-                // rest time gives normal controls.
-                if (a.InvertedRestTime < 0)
+                // Inversion counts as active while its rest time is above zero; zero or less
+                // gives normal controls.
+                if (a.InvertedRestTime <= 0)
                 {
                     state = MoveLeft(runForce);
                 }
@@ -195,7 +195,7 @@ namespace Poison
             // 右を押したとき
             if (game.InputManager.GetState(Keys.D, JoystickAxis.Horizontal, 1) == ButtonState.Hold)
             {
-                if (a.InvertedRestTime < 0)
+                if (a.InvertedRestTime <= 0)
                 {
                     state = MoveRight(runForce);
                 }
@@ -358,10 +358,10 @@ namespace Poison
 
             base.AddDamage(value, source);
 
-            // Damage sound and knockback apply even when health is already low; reaching zero or
-            // below switches to the wasted state.
+            // Damage sound and knockback apply even when health is already low; the hit that
+            // reaches zero or below switches to the wasted state, later hits leave it running.
             HP -= value;
-            if (HP <= 0)
+            if (HP <= 0 && HP + value > 0)
             {
                 OnKilled();
             }
